@@ -11,7 +11,7 @@ namespace CylaRix.Tasks.SummarizeTextTask
         public async Task ExecuteAsync(ITaskContext context, IAIService aiService, ISettingsStorage settingsStorage)
         {
             var textToSummarize = await context.AskUserAsync("Please provide the text you want to summarize:", "text");
-            var style = await context.AskUserAsync("Do you want a short, medium, or detailed summary?", "summaryStyle");
+            var style = await context.AskUserAsync("Do you want a short, medium, or detailed summary?", "summaryStyle", "short");
 
             var prompt = $"Summarize the following text in a {style ?? "short"} format:\n\n{textToSummarize}";
             
