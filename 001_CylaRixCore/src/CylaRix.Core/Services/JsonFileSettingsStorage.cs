@@ -19,8 +19,7 @@ namespace CylaRix.Core.Services
         {
             var settings = await LoadAsync();
             settings[key] = value;
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_filePath))!);
-            await File.WriteAllTextAsync(_filePath, JsonSerializer.Serialize(settings));
+            await SaveAsync(settings);
         }
 
         public async Task<string?> GetAsync(string key)
@@ -33,7 +32,7 @@ namespace CylaRix.Core.Services
         {
             var settings = await LoadAsync();
             if (settings.Remove(key))
-                await File.WriteAllTextAsync(_filePath, JsonSerializer.Serialize(settings));
+                await SaveAsync(settings);
         }
 
         public Task ClearAllAsync()
@@ -49,6 +48,12 @@ namespace CylaRix.Core.Services
 
             var json = await File.ReadAllTextAsync(_filePath);
             return JsonSerializer.Deserialize<Dictionary<string, string>>(json) ?? new();
+        }
+
+        private async Task SaveAsync(Dictionary<string, string> settings)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_filePath))!);
+            await File.WriteAllTextAsync(_filePath, JsonSerializer.Serialize(settings));
         }
     }
 }
