@@ -32,11 +32,10 @@ public class JobTests
     [Fact]
     public async Task SqlAnalyzerWritesASectionForEachSqlFileInSubfoldersToo()
     {
-        var folder = TaskRunner.NewFolder();
-        Directory.CreateDirectory(Path.Combine(folder, "schema"));
-        File.WriteAllText(Path.Combine(folder, "orders.sql"), "CREATE TABLE Orders (Id INT);");
-        File.WriteAllText(Path.Combine(folder, "schema", "customers.sql"), "CREATE TABLE Customers (Id INT);");
-        File.WriteAllText(Path.Combine(folder, "notes.txt"), "not sql");
+        var folder = TaskRunner.NewFolder(
+            ("orders.sql", "CREATE TABLE Orders (Id INT);"),
+            ("schema/customers.sql", "CREATE TABLE Customers (Id INT);"),
+            ("notes.txt", "not sql"));
 
         var messages = await TaskRunner.RunAsync(new AISqlDatabaseAnalyzerTask(), TaskRunner.NewStorage(), folder);
 
@@ -54,12 +53,7 @@ public class JobTests
     [Fact]
     public async Task RenameGivesSupportedFilesUniqueNamesOfAtMostThreeWords()
     {
-        var folder = TaskRunner.NewFolder();
-        Directory.CreateDirectory(Path.Combine(folder, "docs"));
-        File.WriteAllText(Path.Combine(folder, "a.txt"), "first");
-        File.WriteAllText(Path.Combine(folder, "b.txt"), "second");
-        File.WriteAllText(Path.Combine(folder, "docs", "c.md"), "third");
-        File.WriteAllText(Path.Combine(folder, "photo.png"), "image");
+        var folder = TaskRunner.NewFolder(("a.txt", "first"), ("b.txt", "second"), ("docs/c.md", "third"), ("photo.png", "image"));
 
         var messages = await TaskRunner.RunAsync(new RenameFilesInFolderTask(), TaskRunner.NewStorage(), folder, "");
 

@@ -8,11 +8,7 @@ public class ProgramTests
     [Fact]
     public async Task ProgramRunsTheChosenTaskCancelsOnCtrlCAndComesBackToTheList()
     {
-        var folder = TaskRunner.NewFolder();
-        Directory.CreateDirectory(Path.Combine(folder, "src"));
-        File.WriteAllText(Path.Combine(folder, "src", "a.cs"), "class A {}");
-        File.WriteAllText(Path.Combine(folder, "b.cs"), "class B {}");
-        File.WriteAllText(Path.Combine(folder, "notes.txt"), new string('x', 4096));
+        var folder = TaskRunner.NewFolder(("src/a.cs", "class A {}"), ("b.cs", "class B {}"), ("notes.txt", new string('x', 4096)));
 
         var start = new ProcessStartInfo("dotnet", "CylaRix.App.dll")
         {

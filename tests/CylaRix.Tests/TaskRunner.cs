@@ -29,10 +29,16 @@ static class TaskRunner
         return messages;
     }
 
-    public static string NewFolder()
+    public static string NewFolder(params (string Path, string Content)[] files)
     {
         var folder = Path.Combine(Path.GetTempPath(), "cylarix-tests", Guid.NewGuid().ToString());
         Directory.CreateDirectory(folder);
+        foreach (var (path, content) in files)
+        {
+            var file = Path.Combine(folder, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+            File.WriteAllText(file, content);
+        }
         return folder;
     }
 
