@@ -1,5 +1,6 @@
 // Stand-ins for the servers that CylaRix talks to and that can't be had on this machine:
-// - Ollama's API at http://localhost:11434: POST /api/generate streams the prompt back, word by word, as Ollama's NDJSON.
+// - Ollama's API at http://localhost:11434: POST /api/generate streams the prompt back, word by word, as Ollama's NDJSON;
+//   like a model, it sends each run of spaces or line breaks as a token of its own.
 // - An SMTP server on localhost:2525 with STARTTLS (protocol handled by the SmtpServer package): each message is saved as an .eml file.
 // - FlightAware's site at https://127.0.0.1:8443: a search page and one page per flight of stubs/flights.json.
 // It also links stubs/chromium where PuppeteerSharp's BrowserFetcher looks for its downloaded browsers.
@@ -62,7 +63,7 @@ app.MapPost("/api/generate", async (HttpContext http) =>
     var generate = await http.Request.ReadFromJsonAsync<JsonElement>();
     var model = generate.GetProperty("model").GetString();
     http.Response.ContentType = "application/x-ndjson";
-    foreach (var word in Regex.Split(generate.GetProperty("prompt").GetString()!, @"(?<=\s)(?=\S)"))
+    foreach (var word in Regex.Split(generate.GetProperty("prompt").GetString()!, @"(?<=\s)(?=\S)|(?<=\S)(?=\s)"))
     {
         await http.Response.WriteAsync(JsonSerializer.Serialize(new { model, response = word, done = false }) + "\n");
         await http.Response.Body.FlushAsync();

@@ -28,7 +28,7 @@ namespace CylaRix.Core.Services
 
             await foreach (var streamEvent in _client.GenerateAsync(request, cancellationToken))
             {
-                if (!string.IsNullOrWhiteSpace(streamEvent?.Response))
+                if (!string.IsNullOrEmpty(streamEvent?.Response))
                     yield return streamEvent.Response;
             }
         }
