@@ -45,6 +45,13 @@ while (true)
     var task = tasks[number - 1];
     var chatService = new ChatService();
     chatService.OnBotMessage += Console.WriteLine;
+    // A message that is updated in place grows on its line; an update that doesn't continue it starts a new line.
+    var updated = "";
+    chatService.OnBotMessageUpdated += (_, message) =>
+    {
+        Console.Write(message.StartsWith(updated) ? message[updated.Length..] : "\n" + message);
+        updated = message;
+    };
     running = new CancellationTokenSource();
     var context = new TaskContext(chatService, running.Token);
     var settingsStorage = new JsonFileSettingsStorage(Path.Combine(settingsFolder, task.GetType().Name + ".json"));
@@ -56,6 +63,8 @@ while (true)
         await chatService.ReceiveUserInput(input);
     }
 
+    if (updated != "")
+        Console.WriteLine();
     try
     {
         await run;

@@ -19,7 +19,7 @@ public class JobTests
         var file = Path.Combine(TaskRunner.NewFolder(), "prompts.json");
         var first = await TaskRunner.RunAsync(new AIPromptCreatorTask(), new JsonFileSettingsStorage(file), "Poem", "Write a poem about {TOPIC}", "cats");
         Assert.Equal("No prompts found. Let's create one.", first[0]);
-        Assert.Equal("Bot: ✅ Response complete:\nWrite a poem about cats", first[^1]);
+        Assert.Equal(new[] { "Bot: Generating response...", "Bot: ✅ Response complete:\nWrite a poem about cats" }, first[^2..]);
 
         var second = await TaskRunner.RunAsync(new AIPromptCreatorTask(), new JsonFileSettingsStorage(file), "1", "dogs");
         Assert.Contains("1. Poem", second[0]);

@@ -6,6 +6,7 @@ using CylaRix.Core.Services;
 namespace CylaRix.Tests;
 
 // Runs a task as the program joins it, typing each answer once the task waits for one.
+// The messages come back as a chat shows them: an updated message stays one message, with its latest text.
 static class TaskRunner
 {
     private static readonly FieldInfo WaitingResponses =
@@ -16,6 +17,13 @@ static class TaskRunner
         var chatService = new ChatService();
         var messages = new List<string>();
         chatService.OnBotMessage += message => { lock (messages) messages.Add(message); };
+        var updated = new Dictionary<string, int>();
+        chatService.OnBotMessageUpdated += (id, message) =>
+        {
+            lock (messages)
+                if (updated.TryGetValue(id, out var index)) messages[index] = message;
+                else { updated[id] = messages.Count; messages.Add(message); }
+        };
         var waiting = (ICollection)WaitingResponses.GetValue(chatService)!;
 
         var run = task.ExecuteAsync(new TaskContext(chatService), new OllamaAIService(), settingsStorage);

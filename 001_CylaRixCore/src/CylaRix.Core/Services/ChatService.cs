@@ -9,6 +9,7 @@ namespace CylaRix.Core.Services
     public class ChatService : IChatService
     {
         public event Action<string> OnBotMessage;
+        public event Action<string, string> OnBotMessageUpdated;
 
         private readonly Queue<TaskCompletionSource<string>> _waitingResponses = new();
         private readonly Dictionary<string, string> _dynamicMessages = new();
@@ -22,7 +23,7 @@ namespace CylaRix.Core.Services
         public Task UpdateBotMessageAsync(string messageId, string message)
         {
             _dynamicMessages[messageId] = message;
-            OnBotMessage?.Invoke(message);
+            OnBotMessageUpdated?.Invoke(messageId, message);
             return Task.CompletedTask;
         }
 
