@@ -46,7 +46,7 @@ public class CoreTests
     }
 
     [Fact]
-    public async Task CancellingWhileWaitingSendsTaskCanceledAndThrows()
+    public async Task CancellingAQuestionSendsTaskCanceledThrowsAndLeavesTheNextAnswerToTheNextQuestion()
     {
         var chatService = new ChatService();
         var messages = new List<string>();
@@ -58,6 +58,10 @@ public class CoreTests
 
         await Assert.ThrowsAnyAsync<OperationCanceledException>(() => answer);
         Assert.Equal(new[] { "Text?", "Task canceled." }, messages);
+
+        var next = new TaskContext(chatService).AskUserAsync("Name?");
+        await chatService.ReceiveUserInput("Ada");
+        Assert.Equal("Ada", await next.WaitAsync(TimeSpan.FromSeconds(10)));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace CylaRix.Core.Contracts
@@ -9,7 +10,7 @@ namespace CylaRix.Core.Contracts
         event Action<string, string> OnBotMessageUpdated;
         Task SendBotMessageAsync(string message);
         Task UpdateBotMessageAsync(string messageId, string message);
-        Task<string> WaitForUserResponseAsync();
+        Task<string> WaitForUserResponseAsync(CancellationToken cancellationToken = default);
         Task ReceiveUserInput(string userInput);
     }
 }

@@ -2,6 +2,7 @@ using CylaRix.Core.Contracts;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace CylaRix.Core.Services
@@ -27,17 +28,19 @@ namespace CylaRix.Core.Services
             return Task.CompletedTask;
         }
 
-        public Task<string> WaitForUserResponseAsync()
+        public Task<string> WaitForUserResponseAsync(CancellationToken cancellationToken = default)
         {
             var tcs = new TaskCompletionSource<string>();
+            cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
             _waitingResponses.Enqueue(tcs);
             return tcs.Task;
         }
 
         public Task ReceiveUserInput(string userInput)
         {
-            if (_waitingResponses.TryDequeue(out var tcs))
-                tcs.SetResult(userInput);
+            while (_waitingResponses.TryDequeue(out var tcs))
+                if (tcs.TrySetResult(userInput))
+                    break;
             return Task.CompletedTask;
         }
     }

@@ -40,7 +40,7 @@ namespace CylaRix.Core.Services
 
             try
             {
-                var responseTask = ChatService.WaitForUserResponseAsync();
+                var responseTask = ChatService.WaitForUserResponseAsync(_cancellationToken);
                 if (await Task.WhenAny(responseTask, Task.Delay(Timeout.Infinite, _cancellationToken)) == responseTask)
                 {
                     string response = await responseTask;
