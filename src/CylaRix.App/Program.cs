@@ -14,7 +14,7 @@ ITask[] tasks =
     new AIPromptCreatorTask(), new AISqlDatabaseAnalyzerTask(), new FlightAwareFlightDetailsTask(), new ProjectSummaryTask(),
     new RenameFilesInFolderTask(), new RewriteContentTask(), new SendMailTask(), new SummarizeTextTask()
 };
-var settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CylaRix");
+var settingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "CylaRix");
 
 // Ctrl+C cancels the running task; a second one, or one at the list, ends the program.
 CancellationTokenSource? running = null;
