@@ -11,7 +11,7 @@ using Xunit;
 namespace CylaRix.Tests;
 
 // These run against the stand-ins of stubs/ (stubs/with-standins dotnet test).
-public class JobTests
+public class TaskTests
 {
     [Fact]
     public async Task PromptCreatorStoresPromptsAndFillsTheirParameters()
